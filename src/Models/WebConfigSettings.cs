@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Specialized;
+using System.Globalization;
+
+namespace LunchCommand.Models {
+    
+    ///<summary>
+    ///Settings object models values that are stored in the web.config file of the application.
+    ///
+    ///It also includes a factory method to make it easy to extract these values straight from
+    ///from a NameValueCollection.
+    ///</summary>
+    public class WebConfigSettings {
+        ///<summary>
+        ///
+        /// For use when calculating times to lunch from each venue
+        ///
+        ///</summary>
+        internal String StartingAddress { get; set; }
+
+        ///<summary>
+        ///
+        /// When lunch starts to be eaten for the day. Calculations take place with this timecoded into the date.
+        ///
+        ///</summary>
+        internal TimeSpan LunchStartTime { get; set; }
+
+        ///<summary>
+        ///
+        /// Bing Maps API key
+        ///
+        ///</summary>
+        internal String BingMapsKey { get; set; }
+
+        ///<summary>
+        ///
+        /// Venues are considered neutral if they weren't visited NumberOfDaysBeforeVenuesAreConsideredEquiallyOld
+        /// and additional visits incur no bonus.
+        ///
+        ///</summary>
+        internal int NumberOfDaysBeforeVenuesAreConsideredEquiallyOld
+        {
+            get;
+            set;
+        }
+
+        ///<summary>
+        ///
+        /// Random maximum chance that an outlier is selected despite geographic/genre similarity.
+        ///
+        ///</summary>
+        internal double MaximumLikelyhoodOfOutlierBeingPicked
+        {
+            get;
+            set;
+        }
+
+        ///<summary>
+        ///Factory method to build a Settings objects from a NameValueCollection
+        ///</summary>
+        public static WebConfigSettings CreateFrom(NameValueCollection settings) {
+            // Missing keys fall back to defaults, but a present LunchStartTime that fails to parse
+            // throws from TimeSpan.Parse.
+            var nueSettings = new WebConfigSettings();
+            
+            nueSettings.StartingAddress = settings["StartingAddress"] ?? string.Empty;
+            // Absent LunchStartTime means 11:45 in the morning.
+            nueSettings.LunchStartTime = TimeSpan.Parse(settings["LunchStartTime"] ?? "11:45:00");
+            // No fallback here, so BingMapsKey stays null when the key is absent.
+            nueSettings.BingMapsKey = settings["BingMapsKey"];
+            int intValue;
+            double doubleValue;
+            
+            
+            // A missing or non-integer value gives 14 days.
+            if (int.TryParse(settings["NumberOfDaysBeforeVenuesAreConsideredEquiallyOld"], out intValue))
+                nueSettings.NumberOfDaysBeforeVenuesAreConsideredEquiallyOld = intValue;
+            else
+                nueSettings.NumberOfDaysBeforeVenuesAreConsideredEquiallyOld = 14;
+                                    
+            // Parsed with the invariant culture so "0.25" reads the same on any server locale;
+            // anything unparseable gives 0.10, a ten percent chance.
+            if (double.TryParse(settings["MaximumLikelyhoodOfOutlierBeingPicked"], NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValue))
+                nueSettings.MaximumLikelyhoodOfOutlierBeingPicked = doubleValue;
+            else
+                nueSettings.MaximumLikelyhoodOfOutlierBeingPicked = .10;
+                        
+            return nueSettings;
+        }
+    }
+}
