@@ -34,6 +34,13 @@ namespace LunchCommand.Models {
 
         ///<summary>
         ///
+        /// Address of the Bing Maps Routes service
+        ///
+        ///</summary>
+        internal String BingMapsRoutesUrl { get; set; }
+
+        ///<summary>
+        ///
         /// Venues are considered neutral if they weren't visited NumberOfDaysBeforeVenuesAreConsideredEquiallyOld
         /// and additional visits incur no bonus.
         ///
@@ -68,6 +75,7 @@ namespace LunchCommand.Models {
             nueSettings.LunchStartTime = TimeSpan.Parse(settings["LunchStartTime"] ?? "11:45:00");
             // No fallback here, so BingMapsKey stays null when the key is absent.
             nueSettings.BingMapsKey = settings["BingMapsKey"];
+            nueSettings.BingMapsRoutesUrl = settings["BingMapsRoutesUrl"] ?? "https://dev.virtualearth.net/REST/v1/Routes";
             int intValue;
             double doubleValue;
             

@@ -1,0 +1,1 @@
+<%@ Application Inherits="LunchCommand.LcApplication" Language="C#" %>
