@@ -9,6 +9,7 @@ namespace LunchCommand.ViewModels {
     public class VenueViewModel {
 
         public VenueViewModel() {
+            DaysOfWeek = new VenueDaysOfWeek();
         }
 
         public VenueViewModel(Venue venue) {
