@@ -31,6 +31,6 @@ CONF
 python3 stubs/routes.py 8081 & pids=$!
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9000 & pids="$pids $!"
 nginx -p "$run" -e "$run/error.log" -c "$run/nginx.conf" -g 'daemon off;' & pids="$pids $!"
-trap 'kill $pids 2>/dev/null' INT TERM EXIT
+trap 'kill $pids 2>/dev/null; wait' INT TERM EXIT
 echo "LunchCommand: http://127.0.0.1:8080"
 wait
