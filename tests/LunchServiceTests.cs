@@ -44,7 +44,10 @@ namespace LunchCommand.Tests {
         }
 
         private static User AddUser(LunchCommandContext db, string name) {
-            var user = db.Users.Add(new User { WindowsUsername = @"CORP\" + name, Name = name });
+            var user = db.Users.Create();
+            user.WindowsUsername = @"CORP\" + name;
+            user.Name = name;
+            db.Users.Add(user);
             db.SaveChanges();
             return user;
         }
@@ -90,7 +93,7 @@ namespace LunchCommand.Tests {
                 AddLunch(db, AddVenue(db, "Recent", 1, v => v.MinWeeksBetweenVisits = 2), 10);
                 AddVenue(db, "Deleted", 1, v => v.Deleted = true);
                 var user = AddUser(db, "alice");
-                user.VenueDecisions = new List<UserVenueChoice> { new UserVenueChoice { Venue = AddVenue(db, "Refused", 1), Degree = DegreeOfPreference.WillNotGo } };
+                user.VenueDecisions.Add(new UserVenueChoice { Venue = AddVenue(db, "Refused", 1), Degree = DegreeOfPreference.WillNotGo });
                 db.SaveChanges();
 
                 Assert.Null(Service(db).GenerateViewModel(user).Lunch);
@@ -104,14 +107,13 @@ namespace LunchCommand.Tests {
             using (var db = new LunchCommandContext()) {
                 var venue = AddVenue(db, "Good", 2);
                 var user = AddUser(db, "alice");
-                user.VenueDecisions = new List<UserVenueChoice>();
                 var service = Service(db);
+                service.GenerateViewModel(user);
                 foreach (var going in new[] { true, false }) {
                     var model = new LunchCommandViewModel {
                         User = user, Decision = going,
                         Choices = new List<UserVenueChoice> { new UserVenueChoice { VenueID = venue.VenueID, Degree = going ? DegreeOfPreference.WantToGo : DegreeOfPreference.WillNotGo } }
                     };
-                    service.GenerateViewModel(user);
                     service.RehydrateAndProcessViewModel(ref model);
                     Assert.Equal(going, model.Decision);
                 }

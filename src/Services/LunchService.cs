@@ -38,12 +38,11 @@ namespace LunchCommand.Services {
         /// </summary>
         public LunchCommandViewModel GenerateViewModel(User user) {
             var lunch = Repository.FindLunchOfDay(DateTime.Today) ?? PickLunch();
-            var stored = user.VenueDecisions ?? new UserVenueChoice[0];
             var model = new LunchCommandViewModel {
                 User = user,
                 Lunch = lunch,
                 Status = GetStatus().Status,
-                Choices = Context.ActiveVenues.ToList().Select(v => stored.FirstOrDefault(c => c.VenueID == v.VenueID)
+                Choices = Context.ActiveVenues.ToList().Select(v => user.VenueDecisions.FirstOrDefault(c => c.VenueID == v.VenueID)
                     ?? new UserVenueChoice { VenueID = v.VenueID, Venue = v, Degree = DegreeOfPreference.WillGo }).ToList()
             };
             if (lunch != null) {
