@@ -146,9 +146,10 @@ namespace LunchCommand.Models
         {
             if (other == null)
                 return false;
-            // Equality is decided by hash codes alone, so it follows the ID-or-name rule in
-            // GetHashCode.
-            return this.GetHashCode() == other.GetHashCode();
+            // Follows the ID-or-name rule in GetHashCode, comparing the keys themselves.
+            if (VenueID > 0 || other.VenueID > 0)
+                return VenueID == other.VenueID;
+            return Name == other.Name;
         }
 
         public override bool Equals(object obj)
