@@ -38,7 +38,7 @@ namespace LunchCommand.Controllers {
             base.Initialize(context);
             // The context comes from the application instance, so every controller in the request
             // shares it and its tracked changes.
-            DatabaseContext = context.HttpContext.ApplicationInstance.AsLcAppication().DatabaseContext;
+            DatabaseContext = context.HttpContext.ApplicationInstance.AsLcApplication().DatabaseContext;
             Logger = new DatabaseLogger(new LogRepository(DatabaseContext));
             Settings = WebConfigSettings.CreateFrom(WebConfigurationManager.AppSettings);
             

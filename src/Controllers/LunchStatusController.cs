@@ -27,7 +27,7 @@ namespace LunchCommand.Controllers {
             base.Initialize(controllerContext);
             // Uses the static HttpContext.Current because the Web API controller context does not
             // expose the MVC application instance.
-            databaseContext = HttpContext.Current.ApplicationInstance.AsLcAppication().DatabaseContext;
+            databaseContext = HttpContext.Current.ApplicationInstance.AsLcApplication().DatabaseContext;
             settings = WebConfigSettings.CreateFrom(WebConfigurationManager.AppSettings);
             logger = new DatabaseLogger(new LogRepository(databaseContext));
         }

@@ -7,7 +7,7 @@ namespace WebApplicationBasics.Web {
         /// <summary>
         /// The running application is always the LcApplication of Global.asax.
         /// </summary>
-        public static LcApplication AsLcAppication(this HttpApplication application) {
+        public static LcApplication AsLcApplication(this HttpApplication application) {
             return (LcApplication)application;
         }
     }
