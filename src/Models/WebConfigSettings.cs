@@ -68,32 +68,32 @@ namespace LunchCommand.Models {
         public static WebConfigSettings CreateFrom(NameValueCollection settings) {
             // Missing keys fall back to defaults, but a present LunchStartTime that fails to parse
             // throws from TimeSpan.Parse.
-            var nueSettings = new WebConfigSettings();
+            var newSettings = new WebConfigSettings();
             
-            nueSettings.StartingAddress = settings["StartingAddress"] ?? string.Empty;
+            newSettings.StartingAddress = settings["StartingAddress"] ?? string.Empty;
             // Absent LunchStartTime means 11:45 in the morning.
-            nueSettings.LunchStartTime = TimeSpan.Parse(settings["LunchStartTime"] ?? "11:45:00");
+            newSettings.LunchStartTime = TimeSpan.Parse(settings["LunchStartTime"] ?? "11:45:00");
             // No fallback here, so BingMapsKey stays null when the key is absent.
-            nueSettings.BingMapsKey = settings["BingMapsKey"];
-            nueSettings.BingMapsRoutesUrl = settings["BingMapsRoutesUrl"] ?? "https://dev.virtualearth.net/REST/v1/Routes";
+            newSettings.BingMapsKey = settings["BingMapsKey"];
+            newSettings.BingMapsRoutesUrl = settings["BingMapsRoutesUrl"] ?? "https://dev.virtualearth.net/REST/v1/Routes";
             int intValue;
             double doubleValue;
             
             
             // A missing or non-integer value gives 14 days.
             if (int.TryParse(settings["NumberOfDaysBeforeVenuesAreConsideredEquiallyOld"], out intValue))
-                nueSettings.NumberOfDaysBeforeVenuesAreConsideredEquiallyOld = intValue;
+                newSettings.NumberOfDaysBeforeVenuesAreConsideredEquiallyOld = intValue;
             else
-                nueSettings.NumberOfDaysBeforeVenuesAreConsideredEquiallyOld = 14;
+                newSettings.NumberOfDaysBeforeVenuesAreConsideredEquiallyOld = 14;
                                     
             // Parsed with the invariant culture so "0.25" reads the same on any server locale;
             // anything unparseable gives 0.10, a ten percent chance.
             if (double.TryParse(settings["MaximumLikelyhoodOfOutlierBeingPicked"], NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValue))
-                nueSettings.MaximumLikelyhoodOfOutlierBeingPicked = doubleValue;
+                newSettings.MaximumLikelyhoodOfOutlierBeingPicked = doubleValue;
             else
-                nueSettings.MaximumLikelyhoodOfOutlierBeingPicked = .10;
+                newSettings.MaximumLikelyhoodOfOutlierBeingPicked = .10;
                         
-            return nueSettings;
+            return newSettings;
         }
     }
 }
