@@ -173,11 +173,8 @@ namespace LunchCommand.Models
         public int GetDaysSinceLastVisit(bool asQuick, DateTime def)
         {
             DateTime lastVisit = DateTime.Now;
-            if (asQuick == true)
-            {
-                if (asQuick == true)
-                    lastVisit = LastVisitedAsQuick ?? def;
-            }
+            if (asQuick)
+                lastVisit = LastVisitedAsQuick ?? def;
             else
                 lastVisit = LastVisited ?? def;
             // Counts from midnight today and truncates, so this can differ from
