@@ -75,8 +75,7 @@ namespace LunchCommand.Controllers {
             }
 
             // Set even when the user is redirected, so every view can show the build version.
-            var version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            ViewBag.Version = version;
+            ViewBag.Version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
     }
 }
